@@ -10,14 +10,6 @@ namespace AlertUpdaterService.Tests
     /// </summary>
     public class JobTests
     {
-        const string RuleA = "91f64592-ea07-4792-9311-39031a2f7225";
-        const string RuleB = "96dfe52c-8c41-4c3a-a1f0-dabb3996dd43";
-        const string WindowsClass = "5d50c426-65ba-4ff1-a361-cd91d6529acc";
-        const string Alert1 = "027e5781-a3b1-4d49-9823-091c9e25b950";
-        const string Alert2 = "6bd90c05-4dea-4748-88ac-c27fb1a31bdf";
-        const string Alert3 = "007ab418-15f2-482e-a588-11aa765ce204";
-        const string Alert4 = "a1e5d3b2-4c6f-4e8a-9b0c-1d2e3f405162";
-
         [Fact]
         public void StartCreatesTheConnectorThenFindsItOnTheNextStart()
         {

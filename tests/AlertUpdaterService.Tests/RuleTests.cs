@@ -9,12 +9,6 @@ namespace AlertUpdaterService.Tests
     /// </summary>
     public class RuleTests
     {
-        const string RuleA = "91f64592-ea07-4792-9311-39031a2f7225";
-        const string RuleB = "96dfe52c-8c41-4c3a-a1f0-dabb3996dd43";
-        const string Alert1 = "027e5781-a3b1-4d49-9823-091c9e25b950";
-        const string Alert2 = "6bd90c05-4dea-4748-88ac-c27fb1a31bdf";
-        const string Alert3 = "007ab418-15f2-482e-a588-11aa765ce204";
-
         [Fact]
         public void ValuesAreSubstitutedCutAndSetFromTheAlertsOwnSource()
         {
@@ -44,7 +38,7 @@ namespace AlertUpdaterService.Tests
         [Fact]
         public void MarkerStateComesFromTheRulesFileAndAnUnknownClassLeavesTheAlert()
         {
-            string rules = Rules(Source(RuleA, "Owner", "Operations", "") + Source(RuleB, "Owner", "Operations", "5d50c426-65ba-4ff1-a361-cd91d6529acc"), "250");
+            string rules = Rules(Source(RuleA, "Owner", "Operations", "") + Source(RuleB, "Owner", "Operations", WindowsClass), "250");
             string group = Group(Alert(Alert1, RuleA).Replace("'0'", "'250'") + Alert(Alert2, RuleA) + Alert(Alert3, RuleB));
             using (var run = new ServiceRun(rules, group))
             {

@@ -19,6 +19,13 @@ namespace AlertUpdaterService.Tests
     sealed class ServiceRun : IDisposable
     {
         public const string ConnectorId = "{EAC9EF4A-6E51-4D23-BCC0-153CC733D659}";
+        public const string RuleA = "91f64592-ea07-4792-9311-39031a2f7225";
+        public const string RuleB = "96dfe52c-8c41-4c3a-a1f0-dabb3996dd43";
+        public const string WindowsClass = "5d50c426-65ba-4ff1-a361-cd91d6529acc";
+        public const string Alert1 = "027e5781-a3b1-4d49-9823-091c9e25b950";
+        public const string Alert2 = "6bd90c05-4dea-4748-88ac-c27fb1a31bdf";
+        public const string Alert3 = "007ab418-15f2-482e-a588-11aa765ce204";
+        public const string Alert4 = "a1e5d3b2-4c6f-4e8a-9b0c-1d2e3f405162";
         private static readonly string strStartFolder = Environment.CurrentDirectory;
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "aus-" + Guid.NewGuid().ToString("N"));
         private AppDomain domain;
