@@ -88,8 +88,8 @@ namespace AlertUpdaterService
 
         /// <summary>
         /// Reads app settings into fields and points the file watcher at the rules file. It returns
-        /// false when a required setting is empty. A missing setting is null, so Length throws and
-        /// the catch-all returns false.
+        /// false when a required setting is empty or a number is not numeric. A missing setting is
+        /// null, so Length throws and the catch-all returns false.
         /// </summary>
         public bool LoadServiceConfiguration()
         {
@@ -121,8 +121,8 @@ namespace AlertUpdaterService
                 strConfigurationFilePath = System.Configuration.ConfigurationManager.AppSettings.Get("ConfigurationFilePath");
                 strExcludedResolutionStates = System.Configuration.ConfigurationManager.AppSettings.Get("ExcludedResolutionStates");
 
-                // Each empty setting is logged with its own event ID, and the checks continue so
-                // that all problems appear in one pass.
+                // Each empty or not numeric setting is logged with its own event ID, and the checks
+                // continue so that all problems appear in one pass.
                 if (strRootManagementServer.Length == 0)
                 {
                     eventLogAlertUpdater.WriteEntry("RootManagementServer Configuration invalid - Check service configuration file for errors", EventLogEntryType.Error, 21);
@@ -133,13 +133,13 @@ namespace AlertUpdaterService
                 {
                     eventLogAlertUpdater.WriteEntry("PollingIntervalInSeconds Configuration invalid - Check service configuration file for errors", EventLogEntryType.Error, 22);
                     bResult = false;
+                }
 
-                    int iPollingIntervalInSeconds;
-                    if (!Int32.TryParse(strPollingIntervalInSeconds, out iPollingIntervalInSeconds))
-                    {
-                        eventLogAlertUpdater.WriteEntry("PollingIntervalInSeconds Configuration not numeric - Check service configuration file for errors", EventLogEntryType.Error, 23);
-                        bResult = false;
-                    }
+                int iPollingIntervalInSeconds;
+                if (!Int32.TryParse(strPollingIntervalInSeconds, out iPollingIntervalInSeconds))
+                {
+                    eventLogAlertUpdater.WriteEntry("PollingIntervalInSeconds Configuration not numeric - Check service configuration file for errors", EventLogEntryType.Error, 23);
+                    bResult = false;
                 }
 
                 if (strConfigurationFilePath.Length == 0)
@@ -152,14 +152,13 @@ namespace AlertUpdaterService
                 {
                     eventLogAlertUpdater.WriteEntry("ExcludedResolutionStates Configuration invalid - Check service configuration file for errors", EventLogEntryType.Error, 25);
                     bResult = false;
+                }
 
-                    int iExcludedResolutionStates;
-                    if (!Int32.TryParse(strExcludedResolutionStates, out iExcludedResolutionStates))
-                    {
-                        eventLogAlertUpdater.WriteEntry("ExcludedResolutionStates Configuration not numeric - Check service configuration file for errors", EventLogEntryType.Error, 26);
-                        bResult = false;
-                    }
-
+                int iExcludedResolutionStates;
+                if (!Int32.TryParse(strExcludedResolutionStates, out iExcludedResolutionStates))
+                {
+                    eventLogAlertUpdater.WriteEntry("ExcludedResolutionStates Configuration not numeric - Check service configuration file for errors", EventLogEntryType.Error, 26);
+                    bResult = false;
                 }
 
                 //Setup Configuration File Watcher, so if we change the file content, we don't need to reset service
@@ -231,7 +230,16 @@ namespace AlertUpdaterService
                 // With a null resolver, external DTDs and entities referenced by the file are not
                 // fetched while it loads.
                 reader.XmlResolver = null;
-                xmlDoc.Load(reader);
+                try
+                {
+                    xmlDoc.Load(reader);
+                }
+                finally
+                {
+                    // The file is released even when it does not load, so it can be mended while
+                    // the service runs.
+                    reader.Close();
+                }
                 // Only the last ConnectorConfig element that has a GlobalResolutionState attribute
                 // decides the marker state. Without any such attribute, the previous value stays,
                 // which starts as "251". The value must fit in a byte, because it is later parsed
@@ -284,6 +292,9 @@ namespace AlertUpdaterService
                     //Gather Triggers and Properties
                     foreach (XmlNode xmlPropsNode in xmlAlertSource.ChildNodes)
                     {
+                        // Comments and text between the elements are not rules.
+                        if (xmlPropsNode.NodeType != XmlNodeType.Element)
+                            continue;
                         // Builds one rule string per child element of an AlertSource. Each
                         // grandchild element becomes its attribute values joined with '=', and the
                         // grandchildren are joined with ';'. Example: grandchildren with
@@ -292,6 +303,8 @@ namespace AlertUpdaterService
                         string strSearchPropertyCombo = "";
                         foreach (XmlNode xmlChildNode in xmlPropsNode.ChildNodes)
                         {
+                            if (xmlChildNode.NodeType != XmlNodeType.Element)
+                                continue;
                             foreach (XmlAttribute xmlAttribute in xmlChildNode.Attributes)
                             {
                                 // An empty attribute becomes a single space so that split
@@ -320,8 +333,6 @@ namespace AlertUpdaterService
                     }
 
                 }
-
-                reader.Close();
 
                 eventLogAlertUpdater.WriteEntry("Successfully Loaded Properties to Modify Configuration", EventLogEntryType.Information, 30);
                 return bResult;
@@ -362,7 +373,8 @@ namespace AlertUpdaterService
                 bStopped = true;
                 return;
             }
-            // This timestamp is refreshed on every pass and after every failure.
+            // This timestamp is refreshed at the start of every pass, so after a failure it tells
+            // how long the last connection lasted.
             DateTime dtLastModified = DateTime.Now;
 
             // The original server name is kept so that the failover logic can return to it.
@@ -379,7 +391,7 @@ namespace AlertUpdaterService
                 Thread.Sleep(10000);// Sleep for 10 seconds to ensure no effect on disk or CPU utilization - perfmon report window counter = ~1% processor utilization
 
                 //Reset MS server list position to reconnect to original root MS.
-                if (dtLastModified > System.DateTime.Now.AddMinutes(30.0))
+                if (dtLastModified < System.DateTime.Now.AddMinutes(-30.0))
                 {
                     strRootManagementServer = strRootMS;
                     iMSLookupCount = 0;
@@ -432,7 +444,6 @@ namespace AlertUpdaterService
                     // The counter advances even after the end of the list, so once it passes the
                     // end, every later failure stays on the original server.
                     iMSLookupCount++;
-                    dtLastModified = DateTime.Now;
 
                 }
                 else
@@ -666,9 +677,13 @@ namespace AlertUpdaterService
                                         // field, [1] is the value or token and [2] is the optional
                                         // class filter.
                                         string[] strKeyValue = strArg.Split('=');
+                                        // A source without property rules gives one empty entry,
+                                        // which sets nothing.
+                                        if (strKeyValue.Length < 2)
+                                            continue;
 
                                         //Check if extra search paramater is available and containts GUID then continue, other wise do normal
-                                        if (strKeyValue[2].Length > 5)
+                                        if (strKeyValue.Length > 2 && strKeyValue[2].Length > 5)
                                         {
                                             MonitoringClassCriteria mcc = new MonitoringClassCriteria("Id = '" + new Guid(strKeyValue[2]).ToString() + "'");
                                             ReadOnlyCollection<MonitoringClass> mcResults = mg.GetMonitoringClasses(mcc);

@@ -15,6 +15,8 @@ namespace AlertUpdaterService.Tests
             string longValue = new string('x', 300);
             string rules = Rules(Source(RuleA, "CustomField1", longValue, "", "CustomField2", "$Description$", "", "CustomField3", "$NoSuchToken$", "", "ResolutionState", "42", "")
                 + Source(RuleB, "ResolutionState", "300", "", "CustomField5", "$Severity$", ""));
+            // Comments between the elements are not rules.
+            rules = rules.Replace("<Properties>", "<!-- source --><Properties>").Replace("<Property ", "<!-- rule --><Property ");
             using (var run = new ServiceRun(rules, Group(Alert(Alert1, RuleA) + Alert(Alert2, RuleB, "Severity='Error'"))))
             {
                 run.Start();
