@@ -217,7 +217,6 @@ namespace AlertUpdaterService
 
             try
             {
-                bool bResult = true;
                 if (!File.Exists(strConfigurationFilePath))
                 {
                     eventLogAlertUpdater.WriteEntry("LoadAlertPropertiesToModify() Configuration File NOT found: " + strConfigurationFilePath, EventLogEntryType.Error, 35);
@@ -335,7 +334,7 @@ namespace AlertUpdaterService
                 }
 
                 eventLogAlertUpdater.WriteEntry("Successfully Loaded Properties to Modify Configuration", EventLogEntryType.Information, 30);
-                return bResult;
+                return true;
             }
             catch (Exception ex)
             {
@@ -492,7 +491,7 @@ namespace AlertUpdaterService
                     try
                     {
 
-                        if ((object)myConnector == null)
+                        if (myConnector == null)
                         {
                             ConnectorInfo ci = new ConnectorInfo();
                             ci.Description = "Alert Updater Connector allows for updating of fields from the alert values";
