@@ -57,21 +57,20 @@ namespace AlertUpdaterService
             try
             {
 
-                // The loop allows 3600 checks at 250 ms each, which gives up after about 15
-                // minutes rather than one hour.
-                int iWaitTimeInSeconds = 3600;
+                // The loop gives up after 3600 checks at 250 ms each, about 15 minutes.
+                int iMaxWaitCount = 3600;
 
                 // The main loop and CallMain check this flag between steps and exit on the next
                 // check.
                 bStopped = true;
 
                 //Wait for main thread to exit before exiting service
-                int iInterationCount = 0;
+                int iWaitCount = 0;
                 while (tMainThread.IsAlive)
                 {
                     Thread.Sleep(250);
-                    iInterationCount++;
-                    if (iInterationCount > iWaitTimeInSeconds)
+                    iWaitCount++;
+                    if (iWaitCount > iMaxWaitCount)
                     {
                         eventLogAlertUpdater.WriteEntry("Alert Updater Service Failed to Stop", EventLogEntryType.Error, 13);
                         return;
