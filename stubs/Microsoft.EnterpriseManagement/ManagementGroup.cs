@@ -1,6 +1,7 @@
 // Stand-in for the Operations Manager SDK and its management server: a management group is the
 // file <serverName>.xml in the working folder, read on every call and written back on every change.
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -66,7 +67,7 @@ namespace Microsoft.EnterpriseManagement
             return ClassElements(monitoringClass.Id).Elements("MonitoringObject").Select(e => new MonitoringObject(e)).ToList().AsReadOnly();
         }
 
-        private System.Collections.Generic.IEnumerable<XElement> ClassElements(Guid guidId)
+        private IEnumerable<XElement> ClassElements(Guid guidId)
         {
             return Load().Root.Elements("MonitoringClass").Where(e => (Guid)e.Attribute("Id") == guidId);
         }
